@@ -124,6 +124,8 @@ namespace Assets.SyranexAPI.Scripts
             {
                 AndroidInAppPurchaseManager.ActionBillingSetupFinished += OnActionBillingSetupFinished;
                 AndroidInAppPurchaseManager.ActionRetrieveProducsFinished += OnRetrieveProducsFinished;
+                IOSInAppPurchaseManager.OnStoreKitInitComplete += OnStoreKitInitComplete;
+                IOSInAppPurchaseManager.OnTransactionComplete += OnTransactionComplete;
 
                 AddInAppProducts();
             }
@@ -260,8 +262,8 @@ namespace Assets.SyranexAPI.Scripts
         }
 
         /// <summary>
-        /// Registers SKUs in the Android settings, then loads the store; the setup and product
-        /// callbacks go on from there.
+        /// Registers SKUs in the Android and iOS settings, then loads both stores; the setup and
+        /// product callbacks go on from there.
         /// </summary>
         private void AddInAppProducts()
         {
@@ -281,6 +283,7 @@ namespace Assets.SyranexAPI.Scripts
                     GoogleProductTemplate newProduct = new GoogleProductTemplate();
                     newProduct.SKU = SyranexAPI.Instance.FullGameInApp;
                     AndroidNativeSettings.Instance.InAppProducts.Add(newProduct);
+                    IOSNativeSettings.Instance.InAppProducts.Add(newProduct.SKU);
 
                     break;
 
@@ -293,12 +296,14 @@ namespace Assets.SyranexAPI.Scripts
                         GoogleProductTemplate tpl = new GoogleProductTemplate();
                         tpl.SKU = inApp;
                         AndroidNativeSettings.Instance.InAppProducts.Add(tpl);
+                        IOSNativeSettings.Instance.InAppProducts.Add(inApp);
                     }
 
                     break;
             }
 
             AndroidInAppPurchaseManager.Instance.LoadStore();
+            ISN_Singleton<IOSInAppPurchaseManager>.Instance.LoadStore();
         }
 
         private void OnAPIInitialized(object sender, EventArgs e)
