@@ -69,6 +69,16 @@ public class EventsTests : SceneTest
     }
 
     [Fact]
+    public void ASendRoundLongerThanTheSendRateSendsEachFileOnce()
+    {
+        File.WriteAllText(Path.Combine(CachePath, "ebatchold.txt"), "[{\"eventType\":10}]");
+        Events.EventBatchSendRate = 0f;
+        StepUntil(() => Directory.GetFiles(CachePath).Length == 0);
+        Assert.Single(Directory.GetFiles(Path.Combine(Folder, "events")));
+        Assert.Single(Log.Split('\n'), line => line.Contains("Custom event cache found"));
+    }
+
+    [Fact]
     public void ShortParamsArePaddedToTen()
     {
         Events.SendCustomEvent(EventType.Info, new[] { "a", "b" }, "adv");

@@ -121,6 +121,7 @@ namespace Assets.SyranexAPI.Scripts
         private string cachePath;
 
         private float nextEventBatch = 0.0f;
+        private bool sendingEventsCache = false;
         private bool Initialized = false;
         private DirectoryInfo cacheDirectoryInfo;
         public List<AppCustomEvent> EventBatchList = new List<AppCustomEvent>();
@@ -184,15 +185,16 @@ namespace Assets.SyranexAPI.Scripts
         
         /// <summary>
         /// Sends every file now in the cache directory; a file is deleted only after a successful
-        /// send.
+        /// send. Skipped while the last round of sends is still running.
         /// </summary>
         private void CheckEventsCache()
         {               
             FileInfo[] eventCacheFiles = cacheDirectoryInfo.GetFiles();
 
-            if (eventCacheFiles.Length > 0)
+            if (eventCacheFiles.Length > 0 && !sendingEventsCache)
             {
                 SyranexAPIDebug.LogMessage(this, "Custom event cache found");
+                sendingEventsCache = true;
                 StartCoroutine(SendCachedEvents(eventCacheFiles));
 
             }
@@ -262,6 +264,7 @@ namespace Assets.SyranexAPI.Scripts
                 yield return SyranexAPI.Instance.StartCoroutine(SyranexAPI.Instance.SendCustomEventBatch(File.ReadAllText(eventCache[i].FullName),
                 () => eventCache[i].Delete(), () => { }));
             }
+            sendingEventsCache = false;
 
         }
 
