@@ -155,7 +155,7 @@ namespace Assets.SyranexAPI.Scripts
                                 SyranexAPI.Instance.SendIOSPurchase
                                 (
                                     obj.Receipt,
-                                    Assets.SyranexAPI.Scripts.UI.FNUIUserPanel.Instance.OnBillingBuy,
+                                    UI.FNUIUserPanel.Instance.OnBillingBuy,
                                     () => { }
                                 )
                             );
@@ -369,7 +369,7 @@ namespace Assets.SyranexAPI.Scripts
                     {                       
                         SyranexAPI.Instance.StartCoroutine(
                             SyranexAPI.Instance.SendAndroidPurchase(AndroidInventory[0].originalJson,
-                              Assets.SyranexAPI.Scripts.UI.FNUIUserPanel.Instance.OnBillingRestore,
+                              UI.FNUIUserPanel.Instance.OnBillingRestore,
                               () => { })
                                 );
                     }
@@ -483,7 +483,7 @@ namespace Assets.SyranexAPI.Scripts
                                 SyranexAPI.Instance.SendAndroidPurchase
                                 (
                                     obj.purchase.originalJson,
-                                    Assets.SyranexAPI.Scripts.UI.FNUIUserPanel.Instance.OnBillingBuy,
+                                    UI.FNUIUserPanel.Instance.OnBillingBuy,
                                     () => { }
                                 )
                             );

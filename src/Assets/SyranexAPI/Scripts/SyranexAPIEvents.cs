@@ -299,7 +299,7 @@ namespace Assets.SyranexAPI.Scripts
             p[0] = IsFirstSession();
             // Session length in whole seconds, in the third slot; 12.7 s gives "12".
             p[2] = ((int)sessionTimer).ToString();
-            Instance.SendCustomEvent(Assets.SyranexAPI.Scripts.SyranexAPIEvents.EventType.SessionEnd, p, string.Empty);
+            Instance.SendCustomEvent(EventType.SessionEnd, p, string.Empty);
 
             // Runs after the event is built, so this session still reports as the first.
             PlayerPrefs.SetString("Events_Session", "NextSession");
